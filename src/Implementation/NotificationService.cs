@@ -1,0 +1,22 @@
+using DataAccess.UnitOfWork.Contract;
+using Infrastructure.Services.Contract;
+using Models;
+using Models.Db.Email;
+using Models.Db.Notification;
+using Models.VM.Email;
+using Models.VM.Notification;
+using System.Text.Json;
+
+namespace Infrastructure.Services.Implementation
+{
+    /// <summary>
+    /// Notification operations. Add currently has no body, so calling it has no effect.
+    /// </summary>
+    public class NotificationService : BaseService, INotificationService
+    {
+        public void Add()
+        {
+
+        }
+    }
+}
