@@ -1,4 +1,3 @@
-using DataAccess.Repositories.IRepositories;
 using Infrastructure.Services.Contract;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;

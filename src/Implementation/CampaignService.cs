@@ -1,19 +1,13 @@
 using AutoMapper;
 using DataAccess;
-using DataAccess.IConfiguration;
-using Infrastructure.Configuration.Module;
-using Infrastructure.Helper.Google;
 using Infrastructure.Services.Contract;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;
 using Models;
 using Models.Db.Campaigns;
-using Models.Db.Tenant;
 using Models.Dto;
 using Models.Dto.Campaigns;
 using Models.Dto.Campaign;
-using Models.Dto.Google;
-using Models.Dto.Tenant;
 using Models.VM;
 using Newtonsoft.Json;
 using Shared.Constant;
@@ -25,7 +19,6 @@ using System.Data;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
-using Error = Shared.Constant.Error;
 
 namespace Infrastructure.Services.Implementation
 {
@@ -198,10 +191,10 @@ namespace Infrastructure.Services.Implementation
                     AudienceType= x.AudienceType,
                     Category = x.CampaignsCategory.Name,
                     CategoryId = x.CampaignsCategoryId,
-                    AiPromptName = GlobalConstant.AIPrompts.AsEnumerable().Where(a => a.Id == x.AIPromptId).FirstOrDefault().Name,
+                    AiPromptName = GlobalConstant.AIPrompts.AsEnumerable().Where(a => a.Id == x.AIPromptId).Select(a => a.Name).FirstOrDefault(),
                     TotalReservation= x.AudienceType == AudienceType.Group ?
-                    UnitOfWork.CampaignAudience.GetQueryable(a => a.CampaignId == x.Id).AsEnumerable().Sum(b => UnitOfWork.ClaimedCampaign.Where(c => c.ContactId == b.ContactId && c.GroupId == b.GroupId).Count()) :
-                    UnitOfWork.CampaignAudience.GetQueryable(a => a.CampaignId == x.Id).AsEnumerable().Sum(b => UnitOfWork.ClaimedCampaign.Where(c => c.ContactId == b.ContactId).Count())
+                    x.CampaignAudiences!.Sum(b => UnitOfWork.ClaimedCampaign.GetQueryable(null).Where(c => c.ContactId == b.ContactId && c.GroupId == b.GroupId).Count()) :
+                    x.CampaignAudiences!.Sum(b => UnitOfWork.ClaimedCampaign.GetQueryable(null).Where(c => c.ContactId == b.ContactId).Count())
                 }).ToListAsync();
 
             return search;

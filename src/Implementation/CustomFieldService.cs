@@ -1,7 +1,6 @@
 using System.Net.Http;
 using System.Security.Policy;
 using AutoMapper;
-using DataAccess.UnitOfWork.Contract;
 using Infrastructure.Services.Contract;
 using Microsoft.AspNetCore.Mvc.ViewFeatures;
 using Models;
@@ -10,7 +9,6 @@ using Models.Dto.CustomField;
 using Models.VM;
 using Shared.Constant;
 using Shared.Constant.Enums;
-using FileProvider = Shared.Constant.FileProvider;
 
 namespace Infrastructure.Services.Implementation;
 

@@ -1,10 +1,5 @@
-using DataAccess.UnitOfWork.Contract;
 using Infrastructure.Services.Contract;
 using Models;
-using Models.Db.Email;
-using Models.Db.Notification;
-using Models.VM.Email;
-using Models.VM.Notification;
 using System.Text.Json;
 
 namespace Infrastructure.Services.Implementation

@@ -1,17 +1,9 @@
 using DataAccess;
-using DataAccess.Repository.Contract;
 using Infrastructure.Services.Contract;
-using Infrastructure.Shared;
 using Microsoft.EntityFrameworkCore;
 using Models;
 using Shared;
-using Shared.DTO.Catalogs;
-using Shared.DTO.Parametrization.Resources.Reactives;
-using Shared.DTO.Parametrization.Resources.Unreactives;
-using Shared.Enums;
-using Shared.ExtensionMethods;
 using System.IO.Compression;
-using static Shared.Constants;
 
 namespace Infrastructure.Services.Implementation
 {

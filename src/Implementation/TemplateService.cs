@@ -266,6 +266,15 @@ namespace Infrastructure.Services.Implementation
             return search;
         }
 
+        /// <summary>
+        /// One template of that tenant, workspace and type with its active responses, or null.
+        /// </summary>
+        public TemplateDto GetTemplateById(long Id, Guid tenantId, long workspaceId, int templateType)
+        {
+            var model = UnitOfWork.Template.Include(x => x.Id == Id && x.TenantId.Equals(tenantId) && x.WorkspaceId == workspaceId && x.TemplateTypeId == templateType, x => x.TemplateFeedbackResponses).FirstOrDefault();
+            return model == null ? null : Mapper.Map<TemplateDto>(model);
+        }
+
         public async Task<long> AddTemplate(Guid tenantId, TemplateVM vm)
         {
             var model = Mapper.Map<Template>(vm);

@@ -7,15 +7,12 @@ using Models;
 using Models.Db.WorkFlows;
 using Models.Dto.Workflows;
 using Models.VM;
-using Infrastructure.Services.CacheServices;
 using Infrastructure.Services.Contract;
 using Infrastructure.Services.Repositories;
 using Shared.Constant.Enums;
 using System.Linq;
 using System.Linq.Dynamic.Core;
 using MimeKit;
-using Models.VM.Report;
-using Models.Dto.Reports;
 
 namespace Infrastructure.Services.Implementation
 {
@@ -37,12 +34,12 @@ namespace Infrastructure.Services.Implementation
             if (!search.SortColumn.ToLower().Contains("createdon"))
             {
                 IQueryable<WorkFlow>? modifiedQuery = workflowQuery.OrderBy(search.SortColumn + " " + search.SortOrder + ", " +
-                    "CreatedOnUtc " + search.SortOrder);
+                    "CreatedAt " + search.SortOrder);
                 query = modifiedQuery.Select(x => new WorkFlowDto
                 {
                     Id = x.Id,
                     Name = x.Name,
-                    WorkflowNodeList = x.WorkflowNodeList.Select(y => new WorkflowNodeDto
+                    WorkflowNodeList = x.WorkFlowNodes!.Select(y => new WorkflowNodeDto
                     {
                         Id = y.Id,
                         WorkFlowId = x.Id,
@@ -61,7 +58,8 @@ namespace Infrastructure.Services.Implementation
                 {
                     Id = x.Id,
                     Name = x.Name,
-                                        WorkflowNodeList = x.WorkflowNodeList.Select(y => new WorkflowNodeDto
+                    CreatedOn = x.CreatedAt,
+                                        WorkflowNodeList = x.WorkFlowNodes!.Select(y => new WorkflowNodeDto
                                         {
                                             Id = y.Id,
                                             WorkFlowId = x.Id,

@@ -48,6 +48,7 @@ namespace Infrastructure.Services.UnitOfWorks
         IRepository<ContactCustomFields, int> ContactCustomFields { get; set; }
         IRepository<CustomFieldTableDisplayFields, int> CustomFieldTableDisplayFields { get; set; }
         IRepository<CampaignReminderBackgroundJob, long> CampaignReminderBackgroundJob { get; set; }
+        IRepository<ClaimedCampaign, long> ClaimedCampaign { get; set; }
         /// <summary>
         /// With Entity Framework Core, the returned int is the number of state entries written to
         /// the database.

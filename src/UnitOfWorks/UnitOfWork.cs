@@ -24,6 +24,33 @@ namespace Infrastructure.Services.UnitOfWorks
         public UnitOfWork(ApplicationDbContext dB)
         {
             dBContext = dB;
+            Tenant = new Repository<Tenant, Guid>(dB);
+            RefreshToken = new Repository<RefreshToken, Guid>(dB);
+            ApplicationUsers = new Repository<ApplicationUser, string>(dB);
+            UserRoles = new Repository<UserRoles, string>(dB);
+            TokenBlockList = new Repository<TokenBlockList, long>(dB);
+            Workspace = new Repository<Workspace, long>(dB);
+            ContactGroup = new Repository<ContactGroup, long>(dB);
+            Contact = new Repository<Contact, long>(dB);
+            GroupContactDetail = new Repository<GroupContactDetail, long>(dB);
+            Configuration = new Repository<Configuration, long>(dB);
+            WorkspaceMember = new Repository<WorkspaceMember, long>(dB);
+            RoleAccess = new Repository<RoleAccess, long>(dB);
+            TemplateCategory = new Repository<TemplateCategory, int>(dB);
+            Template = new Repository<Template, long>(dB);
+            TemplateFeedbackResponse = new Repository<TemplateFeedbackResponse, long>(dB);
+            Campaign = new Repository<Campaign, long>(dB);
+            CampaignsCategory = new Repository<CampaignsCategory, long>(dB);
+            CampaignReminder = new Repository<CampaignReminder, long>(dB);
+            WorkFlow = new Repository<WorkFlow, long>(dB);
+            WorkFlowNode = new Repository<WorkFlowNode, long>(dB);
+            Settings = new Repository<Settings, int>(dB);
+            CampaignAudience = new Repository<CampaignAudience, int>(dB);
+            CustomFields = new Repository<CustomFields, int>(dB);
+            ContactCustomFields = new Repository<ContactCustomFields, int>(dB);
+            CustomFieldTableDisplayFields = new Repository<CustomFieldTableDisplayFields, int>(dB);
+            CampaignReminderBackgroundJob = new Repository<CampaignReminderBackgroundJob, long>(dB);
+            ClaimedCampaign = new Repository<ClaimedCampaign, long>(dB);
         }
 
         /// <summary>
@@ -65,5 +92,6 @@ namespace Infrastructure.Services.UnitOfWorks
         public IRepository<ContactCustomFields, int> ContactCustomFields { get; set; }
         public IRepository<CustomFieldTableDisplayFields, int> CustomFieldTableDisplayFields { get; set; }
         public IRepository<CampaignReminderBackgroundJob, long> CampaignReminderBackgroundJob { get; set; }
+        public IRepository<ClaimedCampaign, long> ClaimedCampaign { get; set; }
     }
 }

@@ -1,0 +1,7 @@
+namespace Infrastructure.Services.Contract
+{
+    public interface INotificationService
+    {
+        void Add();
+    }
+}

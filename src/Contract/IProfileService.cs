@@ -1,0 +1,6 @@
+namespace Infrastructure.Services.Contract
+{
+    public interface IProfileService
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Models.Db.Config
+{
+    public class Settings
+    {
+        public int Id { get; set; }
+    }
+}

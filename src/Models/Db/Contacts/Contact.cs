@@ -1,0 +1,9 @@
+namespace Models.Db.Contacts
+{
+    public class Contact
+    {
+        public long Id { get; set; }
+        public string? Email { get; set; }
+        public string? PhoneNumber { get; set; }
+    }
+}

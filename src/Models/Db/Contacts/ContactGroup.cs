@@ -1,0 +1,7 @@
+namespace Models.Db.Contacts
+{
+    public class ContactGroup
+    {
+        public long Id { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Models.Db.CustomField
+{
+    public class ContactCustomFields
+    {
+        public int Id { get; set; }
+        public long ContactId { get; set; }
+        public long CustomFieldsId { get; set; }
+        public string? Value { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Models.Db.Workspaces
+{
+    public class Workspace
+    {
+        public long Id { get; set; }
+    }
+}

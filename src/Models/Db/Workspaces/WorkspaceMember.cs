@@ -1,0 +1,7 @@
+namespace Models.Db.Workspaces
+{
+    public class WorkspaceMember
+    {
+        public long Id { get; set; }
+    }
+}

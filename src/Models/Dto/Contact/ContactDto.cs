@@ -1,0 +1,6 @@
+namespace Models.Dto.Contact
+{
+    public class ContactDto
+    {
+    }
+}

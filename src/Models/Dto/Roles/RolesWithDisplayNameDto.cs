@@ -1,0 +1,6 @@
+namespace Models.Dto.Roles
+{
+    public class RolesWithDisplayNameDto
+    {
+    }
+}

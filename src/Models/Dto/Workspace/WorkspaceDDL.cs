@@ -1,0 +1,6 @@
+namespace Models.Dto.Workspace
+{
+    public class WorkspaceDDL
+    {
+    }
+}

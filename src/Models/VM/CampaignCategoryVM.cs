@@ -1,0 +1,7 @@
+namespace Models.VM
+{
+    public class CampaignCategoryVM
+    {
+        public string Name { get; set; } = string.Empty;
+    }
+}

@@ -1,0 +1,6 @@
+namespace Models.VM
+{
+    public class WorkspaceVM
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace Shared.Constant.Enums
+{
+    public enum AudienceType
+    {
+        Group = 1,
+        Contact
+    }
+}

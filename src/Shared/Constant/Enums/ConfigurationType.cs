@@ -1,0 +1,8 @@
+namespace Shared.Constant.Enums
+{
+    public enum ConfigurationType
+    {
+        Email = 1,
+        SMS
+    }
+}

@@ -1,0 +1,7 @@
+namespace Shared.Constant.Enums
+{
+    public enum CustomFieldsTypes
+    {
+        Contact = 1
+    }
+}

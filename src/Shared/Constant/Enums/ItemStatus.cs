@@ -1,0 +1,7 @@
+namespace Shared.Constant.Enums
+{
+    public enum ItemStatus
+    {
+        Created = 1
+    }
+}

@@ -1,0 +1,7 @@
+namespace Shared.Constant.Enums
+{
+    public enum TableDisplayFieldTargetTypes
+    {
+        Contact = 1
+    }
+}

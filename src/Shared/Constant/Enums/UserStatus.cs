@@ -1,0 +1,8 @@
+namespace Shared.Constant.Enums
+{
+    public enum UserStatus
+    {
+        Active = 1,
+        Inactive
+    }
+}

@@ -1,0 +1,9 @@
+namespace Shared.Constant.Enums
+{
+    public enum WorkFlowStatus
+    {
+        Enabled = 1,
+        Disabled,
+        Deleted
+    }
+}

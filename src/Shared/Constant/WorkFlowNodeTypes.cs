@@ -1,0 +1,7 @@
+namespace Shared.Constant
+{
+    public static class WorkFlowNodeTypes
+    {
+        public const string Normal = "Normal";
+    }
+}
