@@ -138,7 +138,7 @@ public class CampaignAutomatedService : BaseService, ICampaignAutomatedService
             x.WorkspaceId == obj.WorkspaceId && x.WorkFlowId == obj.WorkFlowId && x.Id == obj.CampaignId,
             x => x.CampaignReminders, x => x.CampaignsCategory, x => x.EmailConfig, x => x.EmailTemplate, x => x.SMSTemplate, x => x.SMSConfig)
             .Include(x => x.CampaignAudiences).ThenInclude(x => x.Contact)
-            .Include(x => x.WorkFlow).ThenInclude(x=> x.WorkFlowNodes)
+            .Include(x => x.WorkFlow).ThenInclude(x=> x.WorkFlowNodes).ThenInclude(x => x.EmailConfiguration)
             .FirstOrDefault();
 
         // Campaign type 1 is excluded from reply handling.
@@ -240,7 +240,7 @@ public class CampaignAutomatedService : BaseService, ICampaignAutomatedService
     {
         Campaign? campaigns = UnitOfWork.Campaign.Include(x => x.TenantId.Equals(tenantId) && x.Id == campaignId, x => x.CampaignReminders, x => x.CampaignsCategory, x => x.EmailConfig, x => x.EmailTemplate, x => x.SMSTemplate, x => x.SMSConfig)
             .Include(x => x.CampaignAudiences).ThenInclude(x => x.Contact)
-            .Include(x => x.WorkFlow).ThenInclude(x => x.WorkFlowNodes)
+            .Include(x => x.WorkFlow).ThenInclude(x => x.WorkFlowNodes).ThenInclude(x => x.EmailConfiguration)
             .FirstOrDefault();
 
         if (campaigns == null)
