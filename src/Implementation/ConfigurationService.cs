@@ -107,8 +107,8 @@ namespace Infrastructure.Services.Implementation
                 throw new Exception($"{(ConfigurationType)type} Configuration not found");
             }
 
-            // Soft delete: the row stays and only the flag changes, so the name remains visible to
-            // CheckDuplicate.
+            // Soft delete: the row stays and only the flag changes; deleted rows are hidden from
+            // every query, CheckDuplicate included, so the name can be used again.
             model.IsDeleted = true;
 
             UnitOfWork.Configuration.Update(model);
