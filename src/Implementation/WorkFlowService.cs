@@ -42,7 +42,7 @@ namespace Infrastructure.Services.Implementation
                     WorkflowNodeList = x.WorkFlowNodes!.Select(y => new WorkflowNodeDto
                     {
                         Id = y.Id,
-                        WorkFlowId = x.Id,
+                        WorkFlowId = y.WorkFlowId,
                         TemplateId = y.TemplateId,
                         TemplateType = y.TemplateType,
                         ParentId = y.ParentId,
@@ -62,7 +62,7 @@ namespace Infrastructure.Services.Implementation
                                         WorkflowNodeList = x.WorkFlowNodes!.Select(y => new WorkflowNodeDto
                                         {
                                             Id = y.Id,
-                                            WorkFlowId = x.Id,
+                                            WorkFlowId = y.WorkFlowId,
                                             TemplateId = y.TemplateId,
                                             TemplateType = y.TemplateType,
                                             ParentId = y.ParentId,
@@ -87,10 +87,10 @@ namespace Infrastructure.Services.Implementation
             {
                 Name = x.Name,
                 Id = x.Id,
-                WorkflowNodeList = UnitOfWork.WorkFlowNode.GetQueryable(y => y.WorkFlowId == x.Id).Select(y => new WorkflowNodeDto
+                WorkflowNodeList = x.WorkFlowNodes!.Select(y => new WorkflowNodeDto
                 {
                     Id = y.Id,
-                    WorkFlowId = x.Id,
+                    WorkFlowId = y.WorkFlowId,
                     TemplateId = y.TemplateId,
                     TemplateType = y.TemplateType,
                     ParentId = y.ParentId,
