@@ -215,6 +215,8 @@ namespace Infrastructure.Services.Implementation
                         NodeType = x.NodeType,
                         ReplyType = x.ReplyType,
                         Subject = x.Subject ?? string.Empty,
+                        EmailConfigurationId = x.EmailId,
+                        TemplateCategoryId = x.TemplateCategoryId
                     });
                     UnitOfWork.WorkFlowNode.AddRange(workflowNodes);
                 }

@@ -84,12 +84,14 @@ namespace BackEnd.Tests
                 await campaigns.ChangeStatus(Tenant, campaign, s);
             }
 
-            await service.UpdateWorkFlow(Tenant, "u", id, Vm("New"));
+            var mail = await new ConfigurationService { UnitOfWork = db.UnitOfWork, Mapper = TestDb.Mapper }.Add(Tenant, new ConfigurationVM { FullName = "M", Type = 1, Config = "m@x.test" });
+            await service.UpdateWorkFlow(Tenant, "u", id, Vm("New", mail));
 
             using var read = db.NewContext();
             var flows = await read.WorkFlow.Include(x => x.WorkFlowNodes).OrderBy(x => x.Id).ToListAsync();
             Assert.Equal(status == null ? new[] { "New" } : new[] { "Old", "New" }, flows.Select(x => x.Name));
             Assert.Equal(new[] { "New0", "New1", "New2" }, flows.Last().WorkFlowNodes!.Select(x => x.Subject).OrderBy(x => x));
+            Assert.All(flows.Last().WorkFlowNodes!, x => Assert.Equal(mail, x.EmailConfigurationId));
             var moved = status == CampaignStatus.Progress ? flows.Last().Id : id;
             Assert.Equal(new long?[] { moved, id }.Take(status == null ? 0 : 2), read.Campaign.OrderBy(x => x.Id).Select(x => x.WorkFlowId));
         }
