@@ -168,6 +168,7 @@ namespace Infrastructure.Services.Implementation
             search.TotalPages = (int)Math.Ceiling((double)search.TotalCount / (double)search.PageSize);
             search.HasNext = (search.CurrentPage < search.TotalPages);
             search.HasPrevious = (search.CurrentPage > 1);
+            var prompts = GlobalConstant.AIPrompts.ToDictionary(a => a.Id, a => a.Name);
             search.Data = await query.OrderByDescending(x => x.CreatedAt)
                 .Skip((search.CurrentPage - 1) * search.PageSize).Take(search.PageSize)
                 .Select(x => new CampaignDetailDto
@@ -191,7 +192,7 @@ namespace Infrastructure.Services.Implementation
                     AudienceType= x.AudienceType,
                     Category = x.CampaignsCategory.Name,
                     CategoryId = x.CampaignsCategoryId,
-                    AiPromptName = GlobalConstant.AIPrompts.AsEnumerable().Where(a => a.Id == x.AIPromptId).Select(a => a.Name).FirstOrDefault(),
+                    AiPromptName = prompts.GetValueOrDefault(x.AIPromptId ?? 0),
                     TotalReservation= x.AudienceType == AudienceType.Group ?
                     x.CampaignAudiences!.Sum(b => UnitOfWork.ClaimedCampaign.GetQueryable(null).Where(c => c.ContactId == b.ContactId && c.GroupId == b.GroupId).Count()) :
                     x.CampaignAudiences!.Sum(b => UnitOfWork.ClaimedCampaign.GetQueryable(null).Where(c => c.ContactId == b.ContactId).Count())
