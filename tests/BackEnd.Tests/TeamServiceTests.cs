@@ -63,11 +63,17 @@ namespace BackEnd.Tests
         public async Task GetAll_FindsByRoleWithoutCaller()
         {
             using var team = await Seed();
+            using (var other = team.Db.NewContext())
+            {
+                other.RoleAccess.AddRange(new RoleAccess { RoleId = "lead" }, new RoleAccess { RoleId = "lead" }, new RoleAccess { RoleId = "staff" });
+                other.SaveChanges();
+            }
 
             var (_, rows) = await team.Search(new SearchPage { FilterBy = 3, SearchTerm = "LEAD" });
 
             var row = Assert.Single(rows);
             Assert.Equal(("Ann", "Team Lead", "lead"), (row.FirstName, row.Roles!.Name, row.Roles.Id));
+            Assert.Equal(["lead", "lead"], row.Roles.RoleAccesses.Select(x => x.RoleId));
             Assert.Equal(team.People["Ann"].CreatedAt.AddHours(4).ToString("s"), row.CreatedAt);
         }
 
