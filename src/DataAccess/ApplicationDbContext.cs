@@ -56,6 +56,7 @@ namespace DataAccess
 
             builder.Entity<UserRoles>().HasMany(x => x.RoleAccesses).WithOne().HasForeignKey(x => x.RoleId);
             builder.Entity<UserRoles>().Navigation(x => x.RoleAccesses).AutoInclude();
+            builder.Entity<Campaign>().HasOne(x => x.CampaignsCategory).WithMany(x => x.Campaigns).HasForeignKey(x => x.CampaignsCategoryId).IsRequired(false);
             builder.Entity<Campaign>().HasOne(x => x.EmailTemplate).WithMany(x => x.SurveyReminders).HasForeignKey(x => x.EmailTemplateId);
             builder.Entity<Campaign>().HasOne(x => x.SMSTemplate).WithMany().HasForeignKey(x => x.SMSTemplateId);
             builder.Entity<Campaign>().HasOne(x => x.EmailConfig).WithMany().HasForeignKey(x => x.EmailConfigId);

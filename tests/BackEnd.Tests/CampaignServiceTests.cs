@@ -92,6 +92,7 @@ namespace BackEnd.Tests
             Assert.StartsWith("1 ", await Categories(s, new() { SearchTerm = "SPR" }));
             await s.DeleteCategory(T, 1, [1]);
             Assert.Equal(2, Assert.Single(await s.GetAllCategoryDDL(T, 1)).Id);
+            Assert.Equal("3 , 2 Gamma, 1 ", string.Join(", ", (await List(s, new())).Select(x => $"{x.Id} {x.Category}")));
         }
 
         private static async Task<CampaignService> Setup(TestDb db)
