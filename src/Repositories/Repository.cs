@@ -71,7 +71,11 @@ namespace Infrastructure.Services.Repositories
 
         public void Update(T entity)
         {
-            dbSet.Update(entity);
+            // A row the context already tracks is left to change tracking, so only changed columns are written.
+            if (dbSet.Entry(entity).State == EntityState.Detached)
+            {
+                dbSet.Update(entity);
+            }
         }
 
         public void Remove(T entity)

@@ -48,6 +48,7 @@ namespace BackEnd.Tests
             var r = db.NewContext().TemplateFeedbackResponse.OrderBy(x => x.ReplyType).ToArray();
             Assert.All(r, x => Assert.Equal((id, T), (x.TemplateId, x.TenantId)));
             Assert.True(await s.UpdateTemplate(T, id, Vm("Ask 2", cat, 1, R("Sure", 1, r[0].Id), R("No", 2, r[1].Id, false))));
+            Assert.False(await s.UpdateTemplate(T, id, Vm("Ask 2", cat, 1, R("Sure", 1, r[0].Id), R("No", 2, r[1].Id, false))));
 
             var row = Assert.Single(await List(s));
             Assert.Equal(("Ask 2", "Sure"), (row.Name, Assert.Single(row.TemplateResponses).Label));
