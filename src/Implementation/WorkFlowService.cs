@@ -39,6 +39,7 @@ namespace Infrastructure.Services.Implementation
                 {
                     Id = x.Id,
                     Name = x.Name,
+                    CreatedOn = x.CreatedAt,
                     WorkflowNodeList = x.WorkFlowNodes!.Select(y => new WorkflowNodeDto
                     {
                         Id = y.Id,
@@ -241,7 +242,7 @@ namespace Infrastructure.Services.Implementation
                 }
             }
 
-            var nodes = await UnitOfWork.WorkFlowNode.GetAllAsync(x => id.Contains((long)x.WorkFlowId));
+            var nodes = await UnitOfWork.WorkFlowNode.GetAllAsync(x => model.Select(w => w.Id).Contains((long)x.WorkFlowId));
             if (nodes.Any())
             {
                 UnitOfWork.WorkFlowNode.RemoveRange(nodes);

@@ -37,7 +37,7 @@ namespace BackEnd.Tests
             var page = await wf.GetAllWorkFlow(Tenant, 1, new SearchPage { CurrentPage = 1, PageSize = 2, SortColumn = column, SortOrder = order }, "UTC", "");
             Assert.Equal(3, page.RecordTotalCount);
             var rows = (List<WorkFlowDto>)page.ResponseData!;
-            Assert.All(rows, x => Assert.Equal(3, x.WorkflowNodeList.Count));
+            Assert.All(rows, x => Assert.Equal((3, true), (x.WorkflowNodeList.Count, x.CreatedOn > DateTime.MinValue)));
             return rows.Select(x => x.Name).ToList();
         }
 
@@ -103,12 +103,13 @@ namespace BackEnd.Tests
             var service = Service(db);
             var id = await service.AddWorkflow(Tenant, "u", Vm("Gone"));
             var keep = await service.AddWorkflow(Tenant, "u", Vm("Kept"));
+            var other = await service.AddWorkflow(Guid.NewGuid(), "u", Vm("Other"));
 
             Assert.Equal("WorkFlow name already exist", Assert.Throws<Exception>(() => service.CheckDuplicate(Tenant, 1, "Kept")).Message);
             service.CheckDuplicate(Tenant, 1, "Kept", keep);
-            Assert.True(await service.DeleteWorkFlow(Tenant, [id]));
+            Assert.True(await service.DeleteWorkFlow(Tenant, [id, other]));
             using var read = db.NewContext();
-            Assert.Equal((true, 3), (read.WorkFlow.IgnoreQueryFilters().Single(x => x.Id == id).IsDeleted, read.WorkFlowNode.Count()));
+            Assert.Equal((true, 6), (read.WorkFlow.IgnoreQueryFilters().Single(x => x.Id == id).IsDeleted, read.WorkFlowNode.Count()));
             foreach (var call in new Func<Task>[] { () => service.DeleteWorkFlow(Tenant, [9]), () => service.MarkActive(Tenant, id, true), () => service.MarkActive(Tenant, 9, true) })
             {
                 Assert.Equal("WorkFlow not found", (await Assert.ThrowsAsync<Exception>(call)).Message);
