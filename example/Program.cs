@@ -51,9 +51,9 @@ var workflow = await workflows.AddWorkflow(tenant, "admin", new WorkflowVM
     WorkflowNodeList = [Node("ask", null, WorkFlowNodeReplyTypes.Parent, "How was it?"), Node("thanks", "ask", 1, "Thank you!"), Node("sorry", "ask", 2, "We are sorry")]
 });
 
-var contacts = new[] { new Contact { Email = "ann@mail.test", PhoneNumber = "+100" }, new Contact { Email = "bob@mail.test", PhoneNumber = "+200" } };
+var contacts = new[] { new Contact { TenantId = tenant, Email = "ann@mail.test", PhoneNumber = "+100" }, new Contact { TenantId = tenant, Email = "bob@mail.test", PhoneNumber = "+200" } };
 unitOfWork.Contact.AddRange(contacts);
-var group = new ContactGroup();
+var group = new ContactGroup { TenantId = tenant };
 unitOfWork.ContactGroup.Add(group);
 await unitOfWork.SaveChangesAsync();
 unitOfWork.GroupContactDetail.AddRange(contacts.Select(x => new GroupContactDetail { ContactGroupId = group.Id, ContactId = x.Id }));

@@ -253,9 +253,8 @@ namespace Infrastructure.Services.Contract
                     await fileToUpload.CopyToAsync(memoryStream);
                     memoryStream.Position = 0; // Reset position to the beginning of the stream
 
-                    // This client is created per call and is not wrapped in a using block, unlike
-                    // the other methods.
-                    await StorageClient.Create(_googleCredential).UploadObjectAsync(
+                    using var storageClient = StorageClient.Create(_googleCredential);
+                    await storageClient.UploadObjectAsync(
                          new Google.Apis.Storage.v1.Data.Object
                          {
                              Bucket = _options.GCPBucketConfig.GoogleCloudStoragePublicBucketName,

@@ -6,7 +6,7 @@ namespace Infrastructure.Services.Contract
     {
         Task SendEmailWithTemplate(EmailTemplateDataDto data);
         /// <summary>
-        /// Returns void, so callers cannot await it or observe a result.
+        /// Returns void, so callers cannot await it; a failed send throws.
         /// </summary>
         void SendCampaignEmail(CampaignEmailDto data);
     }

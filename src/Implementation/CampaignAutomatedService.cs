@@ -146,10 +146,10 @@ public class CampaignAutomatedService : BaseService, ICampaignAutomatedService
 
         if (campaign?.CampaignAudiences?.Any() != true) { return null; }
 
-        // Throws NullReferenceException if the token's email no longer matches any audience
-        // contact, because of the null-forgiving access.
-        audienceEmail = campaign.CampaignAudiences.FirstOrDefault(x => x.Contact.Email.Equals(obj.AudienceEmail))!.Contact.Email;
-        audiencePhone = campaign.CampaignAudiences.FirstOrDefault(x => x.Contact.Email.Equals(obj.AudienceEmail))!.Contact.PhoneNumber;
+        // Null if the token's email no longer matches any audience contact.
+        audienceEmail = campaign.CampaignAudiences.FirstOrDefault(x => x.Contact.Email.Equals(obj.AudienceEmail))?.Contact.Email;
+        audiencePhone = campaign.CampaignAudiences.FirstOrDefault(x => x.Contact.Email.Equals(obj.AudienceEmail))?.Contact.PhoneNumber;
+        if (audienceEmail == null) { return null; }
 
         var workFlow = campaign.WorkFlow;
 

@@ -245,7 +245,7 @@ namespace Infrastructure.Services.Implementation
 
             if (vm.AudienceType == AudienceType.Group)
             {
-                var groups = await UnitOfWork.ContactGroup.GetAllAsync(x => vm.AudienceId.Contains(x.Id));
+                var groups = await UnitOfWork.ContactGroup.GetAllAsync(x => x.TenantId.Equals(tenantId) && vm.AudienceId.Contains(x.Id));
                 if (groups.Any())
                 {
                     var groupIds =groups.Select(x => x.Id).ToList();
@@ -270,7 +270,7 @@ namespace Infrastructure.Services.Implementation
             }
             else
             {
-                var contacts = await UnitOfWork.Contact.GetAllAsync(x =>  vm.AudienceId.Contains(x.Id));
+                var contacts = await UnitOfWork.Contact.GetAllAsync(x => x.TenantId.Equals(tenantId) && vm.AudienceId.Contains(x.Id));
                 if(contacts.Any())
                 {
                     var contactIds = contacts.Select(x => x.Id).ToList();
@@ -340,7 +340,7 @@ namespace Infrastructure.Services.Implementation
                 }
                 if (vm.AudienceType == AudienceType.Group)
                 {
-                    var groups = await UnitOfWork.ContactGroup.GetAllAsync(x => vm.AudienceId.Contains(x.Id));
+                    var groups = await UnitOfWork.ContactGroup.GetAllAsync(x => x.TenantId.Equals(tenantId) && vm.AudienceId.Contains(x.Id));
                     if (groups.Any())
                     {
                         var groupIds = groups.Select(x => x.Id).ToList();
@@ -365,7 +365,7 @@ namespace Infrastructure.Services.Implementation
                 }
                 else
                 {
-                    var contacts = await UnitOfWork.Contact.GetAllAsync(x => vm.AudienceId.Contains(x.Id));
+                    var contacts = await UnitOfWork.Contact.GetAllAsync(x => x.TenantId.Equals(tenantId) && vm.AudienceId.Contains(x.Id));
                     if (contacts.Any())
                     {
                         var contactIds = contacts.Select(x => x.Id).ToList();

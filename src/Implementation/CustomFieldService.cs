@@ -230,6 +230,7 @@ public class CustomFieldService : BaseService, ICustomFieldService
             return await UnitOfWork.SaveChangesAsync() > 0;
         }
 
+        await UnitOfWork.SaveChangesAsync();
         return true;
     }
 
@@ -411,15 +412,15 @@ public class CustomFieldService : BaseService, ICustomFieldService
                 item.Value.Equals("null") ||
                 item.Value.Equals("undefined"))
             {
-                // Stored blank-like values are nulled here. Since the value is then null, the
-                // update below is skipped for that row.
+                // Stored blank-like values are nulled here; a value sent for that row still
+                // replaces it below.
                 item.Value = null;
             }
 
             var result = vm.FirstOrDefault(x => x.CustomFieldsId == item.CustomFieldsId);
-            if (result != null && item.Value != null)
+            if (result != null)
             {
-                if (!item.Value.Equals(result.Value))
+                if (item.Value != result.Value)
                 {
                     item.Value = result.Value;
                     saved = true;

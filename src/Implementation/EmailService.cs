@@ -40,16 +40,21 @@ public class EmailService : IEmailService
         {
             planHtml = await GetTemplate(data.ServerPath, data.EmailTemplateName, data.Parameters);
         }
-        // Send runs synchronously, and its bool result is discarded. Failures are only logged and
-        // never reach the caller.
-        SendEmailAsync(new List<string>(1) { data.ReceiverEmail }, data.Subject, planHtml);
+        // Send runs synchronously. A failure is logged there, then thrown here to the caller.
+        if (!SendEmailAsync(new List<string>(1) { data.ReceiverEmail }, data.Subject, planHtml))
+        {
+            throw new Exception("Email not sent");
+        }
     }
 
     public void SendCampaignEmail(CampaignEmailDto data)
     {
         var planHtml = data.PlanHtml ?? string.Empty;
         
-        SendEmailAsync(data.ReceiverEmails, data.Subject, planHtml);
+        if (!SendEmailAsync(data.ReceiverEmails, data.Subject, planHtml))
+        {
+            throw new Exception("Email not sent");
+        }
     }
 
     /// <summary>

@@ -28,7 +28,7 @@ namespace Infrastructure.Services.Implementation
             }
             else
             {
-                return blockedTokens.Split(';').Contains(jwtToken.ToString());
+                return blockedTokens.Split(';').Contains(jwtToken.UnsafeToString());
             }
         }
 

@@ -116,7 +116,7 @@ namespace BackEnd.Tests
             context.Features.Set<ISessionFeature>(new SessionFeature { Session = session });
             var accessor = new HttpContextAccessor { HttpContext = context };
             var service = new TokenValidationService(accessor);
-            heads.Take(2).ToList().ForEach(service.BlocklistToken);
+            jwts.Take(2).ToList().ForEach(service.BlocklistToken);
 
             Assert.Equal([true, true, false], jwts.Select(x => service.IsTokenBlockListed(new JsonWebToken(x))));
             accessor.HttpContext = null;

@@ -60,7 +60,7 @@ namespace BackEnd.Tests
                 WorkflowNodeList = [Node("n1", null, WorkFlowNodeReplyTypes.Parent, "Start", template, flow), Node("n2", "n1", 1, "Glad", template, flow), Node("n3", "n1", 2, "Sorry", template, flow)]
             });
             var category = await campaigns.AddCategory(Tenant, Workspace, new CampaignCategoryVM { Name = "Cat" }, "u1");
-            var contacts = new[] { new Contact { Email = "a@x.test", PhoneNumber = "1" }, new Contact { Email = "b@x.test", PhoneNumber = "2" } };
+            var contacts = new[] { new Contact { TenantId = Tenant, Email = "a@x.test", PhoneNumber = "1" }, new Contact { TenantId = Tenant, Email = "b@x.test", PhoneNumber = "2" } };
             db.UnitOfWork.Contact.AddRange(contacts);
             await db.UnitOfWork.SaveChangesAsync();
             return await campaigns.AddCampaign(Tenant, "u1", new CampaignVM

@@ -40,7 +40,7 @@ namespace BackEnd.Tests
         {
             using var db = new TestDb();
             var s = await Setup(db);
-            var vm = Vm(Contact, 2);
+            var vm = Vm(Contact, 2, 4);
             (vm.Name, vm.IsDraft, vm.CampaignReminder) = ("New", true, [new() { Id = 8, Value = "2031-01-01" }]);
             await s.UpdateCampaign(T, 1, vm);
             (vm.AudienceId, vm.CampaignReminder) = ([], []);
@@ -98,18 +98,19 @@ namespace BackEnd.Tests
         private static async Task<CampaignService> Setup(TestDb db)
         {
             // Contacts 1-3 (group 1: 1 and 2, group 2: 3), categories 1-2; campaign 1: draft for groups 1-2, campaign 2: contacts.
-            db.UnitOfWork.Contact.AddRange([new(), new(), new()]);
-            db.UnitOfWork.ContactGroup.AddRange([new(), new()]);
-            db.UnitOfWork.GroupContactDetail.AddRange([new() { ContactGroupId = 1, ContactId = 1 }, new() { ContactGroupId = 1, ContactId = 2 }, new() { ContactGroupId = 2, ContactId = 3 }]);
+            // Contact 4 and its group 3 belong to another tenant: asked for, never attached.
+            db.UnitOfWork.Contact.AddRange([new() { TenantId = T }, new() { TenantId = T }, new() { TenantId = T }, new()]);
+            db.UnitOfWork.ContactGroup.AddRange([new() { TenantId = T }, new() { TenantId = T }, new()]);
+            db.UnitOfWork.GroupContactDetail.AddRange([new() { ContactGroupId = 1, ContactId = 1 }, new() { ContactGroupId = 1, ContactId = 2 }, new() { ContactGroupId = 2, ContactId = 3 }, new() { ContactGroupId = 3, ContactId = 4 }]);
             db.UnitOfWork.ClaimedCampaign.AddRange([new() { ContactId = 1, GroupId = 1 }, new() { ContactId = 3, GroupId = 2 }, new() { ContactId = 3, GroupId = 1 }, new() { ContactId = 2 }]);
             await db.UnitOfWork.SaveChangesAsync();
             var s = new CampaignService(Options.Create(new AppSettingsDto())) { UnitOfWork = db.UnitOfWork, Mapper = TestDb.Mapper };
             await s.AddCategory(T, 1, new() { Name = "Spring" }, "u");
             await s.AddCategory(T, 1, new() { Name = "Winter" }, "u");
-            var vm = Vm(Group, 1, 2);
+            var vm = Vm(Group, 1, 2, 3);
             (vm.IsDraft, vm.CampaignReminder) = (true, [new() { Id = 7, Value = "2030-05-01 09:30" }]);
             await s.AddCampaign(T, "u", vm);
-            vm = Vm(Contact, 1, 3, 999);
+            vm = Vm(Contact, 1, 3, 4, 999);
             (vm.Name, vm.CampaignTypeId, vm.CampaignsCategoryId) = ("Winter", 2, 2);
             await s.AddCampaign(T, "u", vm);
             return s;

@@ -118,6 +118,9 @@ namespace BackEnd.Tests
             Assert.True(await service.UpdateCustomFieldInputsForContact([Input(1, " "), Input(2, "undefined")], 7));
 
             Assert.Equal([6L], (await Service(db, true).GetAllContactFieldWithValues(7)).Select(x => x.CustomFieldsId));
+            Assert.True(await service.UpdateCustomFieldInputsForContact([Input(6, "")], 7));
+            Assert.True(await service.UpdateCustomFieldInputsForContact([Input(6, "y")], 7));
+            Assert.Equal("y", Assert.Single(await Service(db, true).GetAllContactFieldWithValues(7)).Value);
         }
 
         [Fact]
@@ -131,6 +134,8 @@ namespace BackEnd.Tests
 
             await service.AddDisplayFieldsCustomFields("u1", 1, [new() { Id = -3, IsActive = true }, new() { Id = ids[1], IsActive = true }, new() { Id = -1 }]);
             Assert.Equal("Phone+1 B+2 Name-3 A-0", Layout(await Service(db, true).GetCustomFieldForTableDisplayField("u1", 1)));
+            Assert.True(await service.AddDisplayFieldsCustomFields("u1", 1, []));
+            Assert.Equal("Name+1 Email+2 Phone+3 A-0 B-0", Layout(await Service(db, true).GetCustomFieldForTableDisplayField("u1", 1)));
         }
     }
 }

@@ -92,9 +92,10 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void WrongPassword_DeliversNothingAndDoesNotThrow()
+        public async Task WrongPassword_DeliversNothingAndThrows()
         {
-            Service("wrong").SendCampaignEmail(new CampaignEmailDto { ReceiverEmails = new() { "a@example.com" }, Subject = "Sale", PlanHtml = "x" });
+            Assert.Throws<Exception>(() => Service("wrong").SendCampaignEmail(new CampaignEmailDto { ReceiverEmails = new() { "a@example.com" }, Subject = "Sale", PlanHtml = "x" }));
+            await Assert.ThrowsAsync<Exception>(() => Service("wrong").SendEmailWithTemplate(new EmailTemplateDataDto { ReceiverEmail = "a@example.com", Subject = "Plain", PlanHtml = "x" }));
 
             Assert.Empty(inbox.Messages);
         }
