@@ -108,7 +108,6 @@ namespace Infrastructure.Services.Contract
         /// <returns>A temporal url that can be used to access the file, if the operarion fails an exception will be thrown</returns>
         public async Task<string> GetSignedUrlAsync(string fileNameToRead, bool isPrivate = true, int timeOutInMinutes = 30)
         {
-            dynamic response = new ExpandoObject();
             try
             {
                 // Signing needs a service account key; if the loaded credential wraps any other
@@ -147,7 +146,6 @@ namespace Infrastructure.Services.Contract
             {
                 using (var storageClient = StorageClient.Create(_googleCredential))
                 {
-                    string destinationObjectName = Guid.NewGuid().ToString();
                     // Source and destination are both in the private bucket; an existing object
                     // named destinationFileName is replaced by the copy.
                     var duplicatedObject = await storageClient.CopyObjectAsync(_options.GCPBucketConfig.GoogleCloudStorageBucketName, sourceFileName, _options.GCPBucketConfig.GoogleCloudStorageBucketName, destinationFileName);
