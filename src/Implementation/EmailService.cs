@@ -89,9 +89,9 @@ public class EmailService : IEmailService
             string smtpServer = options?.EmailSettings?.SmtpServer ?? string.Empty;
             // The default of 465 matches the connect call below, which passes true for SSL on
             // connect.
-            int smptPort = options?.EmailSettings?.SmtpPort ?? 465;
-            string SenderName = options?.EmailSettings?.SenderName ?? string.Empty;
-            string SenderEmail = options?.EmailSettings?.SenderEmail ?? string.Empty;
+            int smtpPort = options?.EmailSettings?.SmtpPort ?? 465;
+            string senderName = options?.EmailSettings?.SenderName ?? string.Empty;
+            string senderEmail = options?.EmailSettings?.SenderEmail ?? string.Empty;
 			string smtpUsername = options?.EmailSettings?.SmtpUsername ?? string.Empty;
 			string smtpPassword = options?.EmailSettings?.SmtpPassword ?? string.Empty;
 
@@ -99,7 +99,7 @@ public class EmailService : IEmailService
             var mimeMessage = new MimeMessage();
 
             // adding senders address
-            mimeMessage.From.Add(new MailboxAddress(SenderName, SenderEmail));
+            mimeMessage.From.Add(new MailboxAddress(senderName, senderEmail));
 
             // Every recipient goes in To, so all campaign recipients see each other's addresses.
             // An empty list sends with no recipient.
@@ -121,7 +121,7 @@ public class EmailService : IEmailService
             using (var smtpClient = new MailKit.Net.Smtp.SmtpClient())
             {
                 _logger.LogInformation("*************** ########: calling ConnectAsync(): ");
-                smtpClient.Connect(smtpServer, smptPort, true);
+                smtpClient.Connect(smtpServer, smtpPort, true);
 
                 _logger.LogInformation("*************** ########: calling AuthenticateAsync(): ");
                 smtpClient.Authenticate(smtpUsername, smtpPassword);
