@@ -39,12 +39,12 @@ public class CampaignAutomatedService : BaseService, ICampaignAutomatedService
     /// </summary>
     public CampaignLiveDto? SendRegularCampaignReminder(Guid tenantId, long campaignId)
     {
-        Campaign? campaigns = UnitOfWork.Campaign.Include(x => x.TenantId.Equals(tenantId) && x.Id == campaignId, x => x.CampaignReminders, x => x.CampaignsCategory, x => x.EmailConfig, x => x.EmailTemplate, x => x.SMSTemplate, x => x.SMSConfig)
+        Campaign? campaign = UnitOfWork.Campaign.Include(x => x.TenantId.Equals(tenantId) && x.Id == campaignId, x => x.CampaignReminders, x => x.CampaignsCategory, x => x.EmailConfig, x => x.EmailTemplate, x => x.SMSTemplate, x => x.SMSConfig)
             .Include(x => x.CampaignAudiences).ThenInclude(x => x.Contact)
             .Include(x => x.WorkFlow).ThenInclude(x => x.WorkFlowNodes)
             .FirstOrDefault();
 
-        if (campaigns == null) { return null; }
+        if (campaign == null) { return null; }
 
         string template = string.Empty;
         string subject = string.Empty;
@@ -54,29 +54,29 @@ public class CampaignAutomatedService : BaseService, ICampaignAutomatedService
         List<string> audienceEmails = new List<string>();
         List<string> audiencePhones = new List<string>();
 
-        if (campaigns.EmailTemplate != null)
+        if (campaign.EmailTemplate != null)
         {
-            subject = campaigns.EmailTemplate.Subject;
-            template = campaigns.EmailTemplate.Content;
+            subject = campaign.EmailTemplate.Subject;
+            template = campaign.EmailTemplate.Content;
         }
-        if (campaigns.SMSTemplate != null)
+        if (campaign.SMSTemplate != null)
         {
-            smsTemplate = campaigns.SMSTemplate.Content;
+            smsTemplate = campaign.SMSTemplate.Content;
         }
-        if (campaigns.EmailConfig != null)
+        if (campaign.EmailConfig != null)
         {
-            emailSender = campaigns.EmailConfig.Email;
+            emailSender = campaign.EmailConfig.Email;
         }
-        if (campaigns.SMSConfig != null)
+        if (campaign.SMSConfig != null)
         {
-            phoneSender = campaigns.SMSConfig.SMS;
+            phoneSender = campaign.SMSConfig.SMS;
         }
-        if (campaigns.CampaignAudiences?.Any() == true)
+        if (campaign.CampaignAudiences?.Any() == true)
         {
             // A null Contact on any audience row throws here; null emails or phones are passed
             // through into the lists.
-            audienceEmails = campaigns.CampaignAudiences.Select(x => x.Contact.Email).ToList();
-            audiencePhones = campaigns.CampaignAudiences.Select(x => x.Contact.PhoneNumber).ToList();
+            audienceEmails = campaign.CampaignAudiences.Select(x => x.Contact.Email).ToList();
+            audiencePhones = campaign.CampaignAudiences.Select(x => x.Contact.PhoneNumber).ToList();
         }
 
         CampaignLiveDto result = new CampaignLiveDto
@@ -88,7 +88,7 @@ public class CampaignAutomatedService : BaseService, ICampaignAutomatedService
             SenderEmail = emailSender,
             SenderPhone = phoneSender,
             EmailSubject = subject,
-            CampaignReminder = Mapper.Map<CampaignReminderDto[]>(campaigns.CampaignReminders)
+            CampaignReminder = Mapper.Map<CampaignReminderDto[]>(campaign.CampaignReminders)
         };
 
         return result;
@@ -167,13 +167,13 @@ public class CampaignAutomatedService : BaseService, ICampaignAutomatedService
         if(nextNode == null || !nextNode.NodeType.Equals(WorkFlowNodeTypes.Normal)) { return null; }
 
         // load the template with feedback responses
-        var templateVM = UnitOfWork.Template.Include(x => x.Id == nextNode.TemplateId, x => x.TemplateFeedbackResponses).FirstOrDefault();
-        if(templateVM == null) { return null; }
+        var nextTemplate = UnitOfWork.Template.Include(x => x.Id == nextNode.TemplateId, x => x.TemplateFeedbackResponses).FirstOrDefault();
+        if(nextTemplate == null) { return null; }
 
         List<TemplateFeedbackResponse> feedbackResponses = new List<TemplateFeedbackResponse>();
-        if (templateVM != null && templateVM.TemplateFeedbackResponses?.Any() == true)
+        if (nextTemplate != null && nextTemplate.TemplateFeedbackResponses?.Any() == true)
         {
-            feedbackResponses = templateVM.TemplateFeedbackResponses.Where(x => x.Active).ToList();
+            feedbackResponses = nextTemplate.TemplateFeedbackResponses.Where(x => x.Active).ToList();
 
             // Buttons are limited to reply types that have a Normal child node, so a recipient can
             // only click answers that lead somewhere. If the node has no children, every active
@@ -182,8 +182,8 @@ public class CampaignAutomatedService : BaseService, ICampaignAutomatedService
             // if the node has childs then only include the feedbacks with replytype equal to child replytype
             if(nextNodeChilds != null && nextNodeChilds.Any())
             {
-                var nextNodeChildsReplayType = nextNodeChilds.Select(x => x.ReplyType).ToList();
-                feedbackResponses = feedbackResponses.Where(x => nextNodeChildsReplayType.Contains(x.ReplyType)).ToList();
+                var nextNodeChildsReplyType = nextNodeChilds.Select(x => x.ReplyType).ToList();
+                feedbackResponses = feedbackResponses.Where(x => nextNodeChildsReplyType.Contains(x.ReplyType)).ToList();
                 if (feedbackResponses != null && !feedbackResponses.Any())
                 {
                     feedbackResponses = new List<TemplateFeedbackResponse>();
@@ -204,7 +204,7 @@ public class CampaignAutomatedService : BaseService, ICampaignAutomatedService
             PreviousNodeId = obj.NodeId,
             TenantId = campaign.TenantId
         };
-        template = CreateFeedbackResponse(templateVM?.FeedbackResponseHeading ?? string.Empty, feedbackResponses.ToArray(), templateVM.Content, ref vm);
+        template = CreateFeedbackResponse(nextTemplate?.FeedbackResponseHeading ?? string.Empty, feedbackResponses.ToArray(), nextTemplate.Content, ref vm);
 
         if(nextNode.EmailConfiguration != null)
         {
@@ -238,12 +238,12 @@ public class CampaignAutomatedService : BaseService, ICampaignAutomatedService
     /// </summary>
     public List<CampaignAutomatedLiveDto>? SendAutomatedCampaignReminder(Guid tenantId, long campaignId)
     {
-        Campaign? campaigns = UnitOfWork.Campaign.Include(x => x.TenantId.Equals(tenantId) && x.Id == campaignId, x => x.CampaignReminders, x => x.CampaignsCategory, x => x.EmailConfig, x => x.EmailTemplate, x => x.SMSTemplate, x => x.SMSConfig)
+        Campaign? campaign = UnitOfWork.Campaign.Include(x => x.TenantId.Equals(tenantId) && x.Id == campaignId, x => x.CampaignReminders, x => x.CampaignsCategory, x => x.EmailConfig, x => x.EmailTemplate, x => x.SMSTemplate, x => x.SMSConfig)
             .Include(x => x.CampaignAudiences).ThenInclude(x => x.Contact)
             .Include(x => x.WorkFlow).ThenInclude(x => x.WorkFlowNodes).ThenInclude(x => x.EmailConfiguration)
             .FirstOrDefault();
 
-        if (campaigns == null)
+        if (campaign == null)
         {
             return null;
         }
@@ -255,7 +255,7 @@ public class CampaignAutomatedService : BaseService, ICampaignAutomatedService
         string smsTemplate = string.Empty;
         string phoneSender = string.Empty;
 
-        var workFlow = campaigns.WorkFlow;
+        var workFlow = campaign.WorkFlow;
 
         if (workFlow == null || workFlow.IsActive == false) { return null; }
 
@@ -263,7 +263,7 @@ public class CampaignAutomatedService : BaseService, ICampaignAutomatedService
         if (workflowNodes == null || !workflowNodes.Any()) { return null; }
         
         // find the parent node
-        var firstNode = workflowNodes.FirstOrDefault(x => x.ReplyType == Shared.Constant.WorkFlowNodeReplyTypes.Parent);
+        var firstNode = workflowNodes.FirstOrDefault(x => x.ReplyType == WorkFlowNodeReplyTypes.Parent);
         subject = firstNode.Subject;
 
         // load the template with feedback responses
@@ -280,8 +280,8 @@ public class CampaignAutomatedService : BaseService, ICampaignAutomatedService
             // if the node has childs then only include the feedbacks with replytype equal to child replytype
             if (nextNodeChilds != null && nextNodeChilds.Any())
             {
-                var nextNodeChildsReplayType = nextNodeChilds.Select(x => x.ReplyType).ToList();
-                feedbackResponses = feedbackResponses.Where(x => nextNodeChildsReplayType.Contains(x.ReplyType)).ToList();
+                var nextNodeChildsReplyType = nextNodeChilds.Select(x => x.ReplyType).ToList();
+                feedbackResponses = feedbackResponses.Where(x => nextNodeChildsReplyType.Contains(x.ReplyType)).ToList();
                 if (feedbackResponses != null && !feedbackResponses.Any())
                 {
                     feedbackResponses = new List<TemplateFeedbackResponse>();
@@ -291,7 +291,7 @@ public class CampaignAutomatedService : BaseService, ICampaignAutomatedService
 
         // Checked after the template load, so a campaign without audience still costs one template
         // query before returning null.
-        if(campaigns?.CampaignAudiences?.Any() != true) { return null; }
+        if(campaign?.CampaignAudiences?.Any() != true) { return null; }
 
         if (firstNode.EmailConfiguration != null)
         {
@@ -304,16 +304,16 @@ public class CampaignAutomatedService : BaseService, ICampaignAutomatedService
 
         List<CampaignAutomatedLiveDto> result = new List<CampaignAutomatedLiveDto>();
 
-        foreach (var item in campaigns.CampaignAudiences)
+        foreach (var item in campaign.CampaignAudiences)
         {
             // A new dto is made for each recipient because CreateFeedbackResponse writes ReplyType
             // into it through ref. PreviousNodeId and TenantId are left unset for the first step.
             CampaignResponseDto dto = new CampaignResponseDto()
             {
-                WorkFlowId = campaigns.WorkFlow.Id,
+                WorkFlowId = campaign.WorkFlow.Id,
                 CampaignId = campaignId,
                 NodeId = firstNode.Id,
-                WorkspaceId = campaigns.WorkspaceId,
+                WorkspaceId = campaign.WorkspaceId,
                 AudienceEmail = item.Contact.Email,
                 AudiencePhone = item.Contact.PhoneNumber
             };
@@ -329,7 +329,7 @@ public class CampaignAutomatedService : BaseService, ICampaignAutomatedService
                 SMSTemplate = smsTemplate,
                 AudienceEmail = item.Contact.Email,
                 AudiencePhone = item.Contact.PhoneNumber,
-                CampaignReminder = Mapper.Map<CampaignReminderDto[]>(campaigns.CampaignReminders),
+                CampaignReminder = Mapper.Map<CampaignReminderDto[]>(campaign.CampaignReminders),
                 CampaignResponse = dto
             };
 
@@ -418,7 +418,7 @@ public class CampaignAutomatedService : BaseService, ICampaignAutomatedService
 "; 
         }
         template += "      </div>";
-        template = (templateContent + template);
+        template = templateContent + template;
         return template;
     }    
 }
