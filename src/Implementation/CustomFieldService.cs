@@ -52,10 +52,10 @@ public class CustomFieldService : BaseService, ICustomFieldService
     public void CheckDuplicate(string name, int type, string userId, long? id = null)
     {
         bool invalidName = false;
-        string[] defaultCustomFieldLables = { "name", "email", "phone" };
-        if (type == 1)
+        string[] defaultCustomFieldLabels = { "name", "email", "phone" };
+        if (type == (int)CustomFieldsTypes.Contact)
         {
-            invalidName = defaultCustomFieldLables.Any(x => x.Equals(name.ToLower()));
+            invalidName = defaultCustomFieldLabels.Any(x => x.Equals(name.ToLower()));
         }
 
         var items = UnitOfWork.CustomFields.GetQueryable(x =>
@@ -79,10 +79,10 @@ public class CustomFieldService : BaseService, ICustomFieldService
 
     public async Task<bool> Add(CustomFieldVM vm, string userId)
     {
-        var mapper = Mapper.Map<Models.Db.CustomField.CustomFields>(vm);
-        mapper.UserId = userId;
-        mapper.Type = mapper.Type.ToLower();
-        UnitOfWork.CustomFields.Add(mapper);
+        var model = Mapper.Map<Models.Db.CustomField.CustomFields>(vm);
+        model.UserId = userId;
+        model.Type = model.Type.ToLower();
+        UnitOfWork.CustomFields.Add(model);
         return await UnitOfWork.SaveChangesAsync() > 0;
     }
 
@@ -107,22 +107,22 @@ public class CustomFieldService : BaseService, ICustomFieldService
     /// </summary>
     public async Task<bool> Delete(long id, string userId, bool forcefully)
     {
-        var fields = await UnitOfWork.CustomFields.GetAsync(x => x.Id == id && x.UserId.Equals(userId));
-        if (fields == null) return false;
+        var field = await UnitOfWork.CustomFields.GetAsync(x => x.Id == id && x.UserId.Equals(userId));
+        if (field == null) return false;
 
         int count = 0;
         if (!forcefully)
         {
-            if (fields.TargetType == 1)
+            if (field.TargetType == (int)CustomFieldsTypes.Contact)
             {
-                count = UnitOfWork.ContactCustomFields.Count(x => x.CustomFieldsId == fields.Id);
+                count = UnitOfWork.ContactCustomFields.Count(x => x.CustomFieldsId == field.Id);
             }
         }
         else
         {
-            if (fields.TargetType == 1)
+            if (field.TargetType == (int)CustomFieldsTypes.Contact)
             {
-                var valuesData = await UnitOfWork.ContactCustomFields.GetAllAsync(x => x.CustomFieldsId == fields.Id);
+                var valuesData = await UnitOfWork.ContactCustomFields.GetAllAsync(x => x.CustomFieldsId == field.Id);
                 UnitOfWork.ContactCustomFields.RemoveRange(valuesData.ToArray());
             }
         }
@@ -130,18 +130,18 @@ public class CustomFieldService : BaseService, ICustomFieldService
         // Table display entries pointing at this field are staged for removal before the check
         // below. They are only committed by the final save, so a throw leaves them in place.
         var deleteDisplayFields =
-            await UnitOfWork.CustomFieldTableDisplayFields.GetAllAsync(x => x.ColumnId == fields.Id);
+            await UnitOfWork.CustomFieldTableDisplayFields.GetAllAsync(x => x.ColumnId == field.Id);
         UnitOfWork.CustomFieldTableDisplayFields.RemoveRange(deleteDisplayFields.ToArray());
         // This is a non-short-circuit OR. Both sides are plain bools, so the result is the same as
         // ||.
         if (count == 0 | forcefully)
         {
-            UnitOfWork.CustomFields.Remove(fields);
+            UnitOfWork.CustomFields.Remove(field);
         }
         else
         {
             throw new Exception(
-                $"This custom field is already associated with {count} {(CustomFieldsTypes)fields.TargetType}.");
+                $"This custom field is already associated with {count} {(CustomFieldsTypes)field.TargetType}.");
         }
 
         return await UnitOfWork.SaveChangesAsync() > 0;
@@ -206,7 +206,7 @@ public class CustomFieldService : BaseService, ICustomFieldService
             x.UserId.Equals(userId) && x.TargetType == targetType);
         if (res != null && res.Any())
         {
-            UnitOfWork.CustomFieldTableDisplayFields.RemoveRange((res.ToArray()));
+            UnitOfWork.CustomFieldTableDisplayFields.RemoveRange(res.ToArray());
         }
 
 
@@ -243,7 +243,7 @@ public class CustomFieldService : BaseService, ICustomFieldService
         int targetType)
     {
         // Custom fields are always read for target type 1, whatever targetType is passed.
-        int[] targetTypes = [1];
+        int[] targetTypes = [(int)CustomFieldsTypes.Contact];
         var customFields = await UnitOfWork.CustomFields.GetAllAsync(x =>
             x.UserId.Equals(userId) && targetTypes.Contains(x.TargetType));
         //reorder custom field by order no
