@@ -64,7 +64,7 @@ namespace Infrastructure.Services.Implementation
                 }).ToListAsync();
 
             search.TotalCount = query.Count();
-            search.TotalPages = (int)Math.Ceiling((double)search.TotalCount / (double)search.PageSize);
+            search.TotalPages = (int)Math.Ceiling((double)search.TotalCount / search.PageSize);
             search.HasNext = (search.CurrentPage < search.TotalPages);
             search.HasPrevious = (search.CurrentPage > 1);
             search.Data = res;
@@ -165,7 +165,7 @@ namespace Infrastructure.Services.Implementation
             }
 
             search.TotalCount = query.Count();
-            search.TotalPages = (int)Math.Ceiling((double)search.TotalCount / (double)search.PageSize);
+            search.TotalPages = (int)Math.Ceiling((double)search.TotalCount / search.PageSize);
             search.HasNext = (search.CurrentPage < search.TotalPages);
             search.HasPrevious = (search.CurrentPage > 1);
             var prompts = GlobalConstant.AIPrompts.ToDictionary(a => a.Id, a => a.Name);
@@ -417,10 +417,10 @@ namespace Infrastructure.Services.Implementation
                 {
                     UnitOfWork.CampaignAudience.RemoveRange(campAudience);
                 }
-                var result2 = await UnitOfWork.CampaignReminder.GetAllAsync(x => x.CampaignId == model.Id);
-                if(result2.Any())
+                var reminders = await UnitOfWork.CampaignReminder.GetAllAsync(x => x.CampaignId == model.Id);
+                if(reminders.Any())
                 {
-                    UnitOfWork.CampaignReminder.RemoveRange(result2);
+                    UnitOfWork.CampaignReminder.RemoveRange(reminders);
                 }
                 UnitOfWork.Campaign.Update(model);
             }

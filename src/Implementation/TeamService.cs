@@ -31,7 +31,7 @@ public class TeamService : BaseService, ITeamService
         // A Status of 0 means no status filter is applied.
         if(search.Status != 0)
         {
-            query = query.Where(x => (Shared.Constant.Enums.UserStatus)x.Status == (Shared.Constant.Enums.UserStatus)search.Status);
+            query = query.Where(x => x.Status == (Shared.Constant.Enums.UserStatus)search.Status);
         }
 
         if (!string.IsNullOrEmpty(search.SearchTerm))

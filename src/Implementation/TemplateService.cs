@@ -32,7 +32,7 @@ namespace Infrastructure.Services.Implementation
                 // database uses.
                 query = query.Where(x => x.Name.ToLower().Contains(search.SearchTerm.ToLower()));
             }
-            string Order = "CreatedAt descending";
+            string order = "CreatedAt descending";
             // The sort is used only when both Sort and SortKey are present; otherwise the newest
             // rows come first. Any Sort value other than "asc" sorts descending.
             if (search.Sort != null && search.SortKey != null)
@@ -40,15 +40,15 @@ namespace Infrastructure.Services.Implementation
                 search.SortKey = GeneralHelper.CapitalizeFirstLetter(search.SortKey);
                 if (IsSortableProperty(typeof(TemplateCategory), search.SortKey))
                 {
-                    Order = search.Sort.Equals("asc") ? search.SortKey : search.SortKey + " descending";
+                    order = search.Sort.Equals("asc") ? search.SortKey : search.SortKey + " descending";
                 }
             }
 
-            // Order is only a column name plus an optional "descending", parsed by
+            // order is only a column name plus an optional "descending", parsed by
             // System.Linq.Dynamic.Core, and the sort key is used only after IsSortableProperty
             // finds it on the entity type. Page 2 with size 10 skips 10 rows and takes the next
             // 10; a CurrentPage of 0 or below gives a negative Skip.
-            var data = await query.OrderBy(Order).Skip((search.CurrentPage - 1) * search.PageSize).Take(search.PageSize).Select(x => new TemplateCategoryDto
+            var data = await query.OrderBy(order).Skip((search.CurrentPage - 1) * search.PageSize).Take(search.PageSize).Select(x => new TemplateCategoryDto
             {
                 Id = x.Id,
                 Name = x.Name,
@@ -64,7 +64,7 @@ namespace Infrastructure.Services.Implementation
             // With 23 matches and a page size of 10, 23 / 10 = 2.3 rounds up to 3 pages. A
             // PageSize of 0 divides by zero in double, and the cast of infinity or NaN to int
             // gives an undefined total.
-            search.TotalPages = (int)Math.Ceiling((double)search.TotalCount / (double)search.PageSize);
+            search.TotalPages = (int)Math.Ceiling((double)search.TotalCount / search.PageSize);
             search.HasNext = search.CurrentPage < search.TotalPages;
             search.HasPrevious = search.CurrentPage > 1;
             search.Data = data;
@@ -220,19 +220,19 @@ namespace Infrastructure.Services.Implementation
             {
                 query = query.Where(x => x.Name.ToLower().Contains(search.SearchTerm.ToLower()));
             }
-            string Order = "CreatedAt descending";
+            string order = "CreatedAt descending";
             if (search.Sort != null && search.SortKey != null)
             {
                 search.SortKey = GeneralHelper.CapitalizeFirstLetter(search.SortKey);
                 if (IsSortableProperty(typeof(Template), search.SortKey))
                 {
-                    Order = search.Sort.Equals("asc") ? search.SortKey : search.SortKey + " descending";
+                    order = search.Sort.Equals("asc") ? search.SortKey : search.SortKey + " descending";
                 }
             }
 
             // Execute the query and retrieve the required data
             var data = await query
-                .OrderBy(Order).Skip((search.CurrentPage - 1) * search.PageSize).Take(search.PageSize).Select(x => new TemplateDto
+                .OrderBy(order).Skip((search.CurrentPage - 1) * search.PageSize).Take(search.PageSize).Select(x => new TemplateDto
                     {
                         Id = x.Id,
                         Name = x.Name,
@@ -259,7 +259,7 @@ namespace Infrastructure.Services.Implementation
             // This uses the same paging arithmetic as the category search: 23 rows with a page
             // size of 10 gives 3 pages. The TemplateResponses in each row include only active
             // responses.
-            search.TotalPages = (int)Math.Ceiling((double)search.TotalCount / (double)search.PageSize);
+            search.TotalPages = (int)Math.Ceiling((double)search.TotalCount / search.PageSize);
             search.HasNext = search.CurrentPage < search.TotalPages;
             search.HasPrevious = search.CurrentPage > 1;
             search.Data = data;
@@ -294,7 +294,6 @@ namespace Infrastructure.Services.Implementation
                 {
                     x.TemplateId = model.Id;
                     x.TenantId = tenantId;
-                    x.Active = x.Active;
                     UnitOfWork.TemplateFeedbackResponse.Add(x);
                 }
             }

@@ -20,8 +20,8 @@ namespace Infrastructure.Services.Implementation
     {
         public async Task<WorkFlowDto[]> GetDDL(Guid tenantId, long workspaceId)
         {
-            var Workflows = await UnitOfWork.WorkFlow.GetAllAsync(x => x.TenantId.Equals(tenantId) && x.WorkspaceId.Equals(workspaceId));
-            return Mapper.Map<WorkFlowDto[]>(Workflows);
+            var workflows = await UnitOfWork.WorkFlow.GetAllAsync(x => x.TenantId.Equals(tenantId) && x.WorkspaceId.Equals(workspaceId));
+            return Mapper.Map<WorkFlowDto[]>(workflows);
         }
 
         public async Task<SearchPage> GetAllWorkFlow(Guid tenantId, long workspaceId, SearchPage search, string timezone, string dateTimeFormat)
@@ -106,7 +106,7 @@ namespace Infrastructure.Services.Implementation
 
         public async Task<long> AddWorkflow(Guid tenantId, string createdById, WorkflowVM vm)
         {
-            var Workflow = new WorkFlow()
+            var workflow = new WorkFlow()
             {
                 Name = vm.Name,
                 TenantId = tenantId,
@@ -115,7 +115,7 @@ namespace Infrastructure.Services.Implementation
                 CreatedById = createdById,
                 Status = vm.Status
             };
-            UnitOfWork.WorkFlow.Add(Workflow);
+            UnitOfWork.WorkFlow.Add(workflow);
             await UnitOfWork.SaveChangesAsync();
 
             if (vm.WorkflowNodeList.Count > 0)
@@ -124,7 +124,7 @@ namespace Infrastructure.Services.Implementation
                 {
                     var newItem = new WorkFlowNode
                     {
-                        WorkFlowId = Workflow.Id,
+                        WorkFlowId = workflow.Id,
                         TemplateId = item.TemplateId,
                         TemplateType = item.TemplateType,
                         ParentId = item.ParentId,
@@ -147,7 +147,7 @@ namespace Infrastructure.Services.Implementation
             }
             await UnitOfWork.SaveChangesAsync();
 
-            return Workflow.Id;
+            return workflow.Id;
         }
 
         public async Task<bool> UpdateWorkFlow(Guid tenantId, string createdById, long id, WorkflowVM vm)
@@ -164,11 +164,11 @@ namespace Infrastructure.Services.Implementation
             {
                 if (workflowCampaigns.Any(x => x.Status == CampaignStatus.Progress))
                 {
-                    var scheduledCampaign = workflowCampaigns.Where(x => x.Status == CampaignStatus.Progress).ToList();
-                    if (scheduledCampaign.Any())
+                    var progressCampaigns = workflowCampaigns.Where(x => x.Status == CampaignStatus.Progress).ToList();
+                    if (progressCampaigns.Any())
                     {
                         var workFlowId = await AddWorkflow(tenantId, createdById, vm);
-                        foreach (var campaign in scheduledCampaign)
+                        foreach (var campaign in progressCampaigns)
                         {
                             campaign.WorkFlowId = workFlowId;
                         }
